@@ -5,7 +5,6 @@
  * only when a handler is attached.
  */
 using System;
-using VelneLio.ClientLib.Extensions;
 
 namespace VelneLio.ClientLib.Implementations {
     public abstract class VelneLioClientBase : IVelneLioClient {

@@ -24,7 +24,6 @@ using Newtonsoft.Json;
 using ZetaLongPaths;
 using ZetaLongPaths.Native;
 using VelneLio.ApplicationResources;
-using VelneLio.ClientLib.Extensions;
 using VelneLio.ClientLib.Properties;
 using VelneLio.SharedClientRuntime;
 using VelneLio.SharedClientRuntime.UploadModels;

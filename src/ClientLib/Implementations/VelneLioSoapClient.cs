@@ -21,6 +21,10 @@ using System.Threading;
 using System.IO;
 using VelneLio.CommonRuntime;
 using ZetaLongPaths.Native;
+using UploadValue = VelneLio.SharedClientRuntime.UploadModels.UploadValue;
+using WindowsClientTransferBytesInformation = VelneLio.SharedClientRuntime.UploadModels.UploadTransferBytesInformation;
+using WindowsClientTransferConfiguration4 = VelneLio.SharedClientRuntime.UploadModels.UploadTransferConfiguration;
+using WindowsClientTransferResult2 = VelneLio.SharedClientRuntime.UploadModels.UploadTransferBytesInformationResult;
 
 namespace VelneLio.ClientLib.Implementations
 {
