@@ -14,8 +14,6 @@ namespace VelneLio.ConsoleClient
     using System.Security.Cryptography.X509Certificates;
 
     using VelneLio.CommonRuntime.Logging;
-    using VelneLio.Persistence.Interfaces;
-    using VelneLio.Util.XmlSerialization;
 
     public sealed class Program
     {
