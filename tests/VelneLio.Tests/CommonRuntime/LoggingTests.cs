@@ -5,63 +5,61 @@ using System.Text;
 using VelneLio.CommonRuntime.Logging;
 using Xunit;
 
-namespace VelneLio.Tests.CommonRuntime
+namespace VelneLio.Tests.CommonRuntime;
+
+public class LoggingTests
 {
-    public class LoggingTests
+    private sealed class Capture : TraceListener
     {
-        private sealed class Capture : TraceListener
-        {
-            private readonly StringBuilder _text = new StringBuilder();
-            public string Text { get { lock (_text) return _text.ToString(); } }
-            public override void Write(string message) { lock (_text) _text.Append(message); }
-            public override void WriteLine(string message) { lock (_text) _text.AppendLine(message); }
-        }
+        private readonly StringBuilder _text = new StringBuilder();
+        public string Text { get { lock (_text) return _text.ToString(); } }
+        public override void Write(string m) { lock (_text) _text.Append(m); }
+        public override void WriteLine(string m) { lock (_text) _text.AppendLine(m); }
+    }
 
-        /// <summary>Runs the action with a trace listener and a Log handler; returns the traced text.</summary>
-        private static string Run(Action action, List<LogType> types)
+    private static string Run(Action action, List<LogType> types)
+    {
+        var capture = new Capture();
+        EventHandler<LogCentralLogEventArgs> onLog = (s, e) => types.Add(e.Type);
+        Trace.Listeners.Add(capture);
+        LogCentral.Current.Log += onLog;
+        try
         {
-            var capture = new Capture();
-            EventHandler<LogCentralLogEventArgs> onLog = (s, e) => types.Add(e.Type);
-            Trace.Listeners.Add(capture);
-            LogCentral.Current.Log += onLog;
-            try
-            {
-                action();
-                return capture.Text;
-            }
-            finally
-            {
-                LogCentral.Current.Log -= onLog;
-                Trace.Listeners.Remove(capture);
-            }
+            action();
+            return capture.Text;
         }
-
-        [Fact]
-        public void LogInfo_TracesMessageAndRaisesInfo()
+        finally
         {
-            var types = new List<LogType>();
-            var text = Run(() => LogCentral.Current.LogInfo("info-" + Guid.NewGuid()), types);
-            Assert.Matches("info-[0-9a-f-]{36}" + Environment.NewLine, text);
-            Assert.Equal(LogType.Info, Assert.Single(types));
+            LogCentral.Current.Log -= onLog;
+            Trace.Listeners.Remove(capture);
         }
+    }
 
-        [Fact]
-        public void LogError_TracesExceptionAndMoreInformation_AndRaisesError()
+    [Fact]
+    public void LogInfo_TracesMessageAndRaisesInfo()
+    {
+        var types = new List<LogType>();
+        var text = Run(() => LogCentral.Current.LogInfo("info-" + Guid.NewGuid()), types);
+        Assert.Matches("info-[0-9a-f-]{36}" + Environment.NewLine, text);
+        Assert.Equal(LogType.Info, Assert.Single(types));
+    }
+
+    [Fact]
+    public void LogError_TracesExceptionAndMoreInformation_AndRaisesError()
+    {
+        var types = new List<LogType>();
+        var exception = new InvalidOperationException("boom");
+        EventHandler<LogCentralRequestMoreInformationEventArgs> more = (s, e) => e.MoreInformationMessage = "more:" + e.Type;
+        LogCentral.Current.RequestMoreInformation += more;
+        try
         {
-            var types = new List<LogType>();
-            var exception = new InvalidOperationException("boom");
-            EventHandler<LogCentralRequestMoreInformationEventArgs> more = (s, e) => e.MoreInformationMessage = "more:" + e.Type;
-            LogCentral.Current.RequestMoreInformation += more;
-            try
-            {
-                var text = Run(() => LogCentral.Current.LogError("failed", exception), types);
-                Assert.Contains("failed" + Environment.NewLine + exception + Environment.NewLine + "more:Error", text);
-                Assert.Equal(LogType.Error, Assert.Single(types));
-            }
-            finally
-            {
-                LogCentral.Current.RequestMoreInformation -= more;
-            }
+            var text = Run(() => LogCentral.Current.LogError("failed", exception), types);
+            Assert.Contains("failed" + Environment.NewLine + exception + Environment.NewLine + "more:Error", text);
+            Assert.Equal(LogType.Error, Assert.Single(types));
+        }
+        finally
+        {
+            LogCentral.Current.RequestMoreInformation -= more;
         }
     }
 }

@@ -1,16 +1,15 @@
 using System.Globalization;
 using System.Resources;
 
-namespace VelneLio.Tests.CommonRuntime
+namespace VelneLio.Tests.CommonRuntime;
+
+// Typed access to TestStrings.resx, as the resources designer writes it.
+internal static class TestStrings
 {
-    /// <summary>Strongly typed access to TestStrings.resx, as the resources designer would write it.</summary>
-    internal static class TestStrings
-    {
-        private static ResourceManager _resourceManager;
+    private static ResourceManager _resourceManager;
 
-        internal static ResourceManager ResourceManager =>
-            _resourceManager ??= new ResourceManager(typeof(TestStrings).FullName, typeof(TestStrings).Assembly);
+    internal static ResourceManager ResourceManager =>
+        _resourceManager ??= new ResourceManager(typeof(TestStrings).FullName, typeof(TestStrings).Assembly);
 
-        internal static CultureInfo Culture { get; set; }
-    }
+    internal static CultureInfo Culture { get; set; }
 }
