@@ -58,6 +58,15 @@ public sealed class CompressionTests : IDisposable
         Assert.Equal(new byte[] { 1 }, items[6].Bytes);
     }
 
+    [Fact]
+    public void CompressStringsInfo_AddString_KeepsOrderAndEmptyNames()
+    {
+        var info = new CompressStringsInfo();
+        info.AddString("one", "1.txt");
+        info.AddString("two");
+        Assert.Equal("one|1.txt|two|", string.Join("|", info.InternalStringPairs.Select(p => p.Item1 + "|" + p.Item2)));
+    }
+
     [Theory]
     [InlineData(DeepMode.Deep, PathSaveMode.Relative, null, "a.txt|sub/b.txt|sub/deep/c.txt")]
     [InlineData(DeepMode.Flat, PathSaveMode.Relative, null, "a.txt")]
