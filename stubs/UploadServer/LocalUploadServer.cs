@@ -141,6 +141,8 @@ namespace VelneLio.UploadServer
             }
             if (credentials != _credentials)
             {
+                // The body is read first, so that the client is not cut off while it still sends.
+                context.Request.InputStream.CopyTo(Stream.Null);
                 context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"upload\"");
                 reply(context, 401, TextType, "The API key or secret is wrong.");
                 return;
@@ -343,6 +345,9 @@ namespace VelneLio.UploadServer
         {
             context.Response.StatusCode = status;
             context.Response.ContentType = contentType;
+            // Each request gets its own connection: Mono's listener may drop a kept-alive one
+            // while the client reuses it.
+            context.Response.KeepAlive = false;
             context.Response.Close(body, false);
         }
     }

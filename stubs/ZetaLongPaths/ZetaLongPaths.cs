@@ -39,8 +39,10 @@ namespace ZetaLongPaths
                 useAsync ? FileOptions.Asynchronous : FileOptions.None);
 
             // The stream is dropped without closing, so that only the returned handle owns the file.
+            // Under Mono a FileStream made from a handle leaves it open when disposed, so the handle
+            // is closed by its own Dispose or, at the latest, when it is collected.
             GC.SuppressFinalize(stream);
-            return stream.SafeFileHandle;
+            return new SafeFileHandle(stream.SafeFileHandle.DangerousGetHandle(), true);
         }
 
         private static FileMode toFileMode(Native.CreationDisposition creationDisposition)
