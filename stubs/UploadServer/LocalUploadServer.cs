@@ -141,14 +141,12 @@ namespace VelneLio.UploadServer
             }
             if (credentials != _credentials)
             {
-                // The body is read first, so that the client is not cut off while it still sends.
-                context.Request.InputStream.CopyTo(Stream.Null);
                 context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"upload\"");
                 reply(context, 401, TextType, "The API key or secret is wrong.");
                 return;
             }
             // BSON as BsonMediaTypeFormatter writes it (byte[] as binary, dates as BSON dates).
-            using (var reader = new BsonDataReader(context.Request.InputStream) { DateTimeKindHandling = DateTimeKind.Local })
+            using (var reader = new BsonDataReader(context.Request.InputStream) { DateTimeKindHandling = DateTimeKind.Local, CloseInput = false })
             {
                 var serializer = new JsonSerializer();
                 object result;
@@ -343,6 +341,9 @@ namespace VelneLio.UploadServer
 
         private static void reply(HttpListenerContext context, int status, string contentType, byte[] body)
         {
+            // What is left of the body is read first, so that the client is not cut off while it
+            // still sends.
+            context.Request.InputStream.CopyTo(Stream.Null);
             context.Response.StatusCode = status;
             context.Response.ContentType = contentType;
             // Each request gets its own connection: Mono's listener may drop a kept-alive one
