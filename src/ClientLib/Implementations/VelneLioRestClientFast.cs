@@ -301,7 +301,9 @@ namespace VelneLio.ClientLib.Implementations {
                                 result.DownloadUrlValidUntil = transferBytesInformationResult.DownloadUrlExpirationDate;
                             }
                         }
-                        result.Result = VelneLioResult.TransferResult.SuccessfullyUploaded;
+                        if (result.Result != VelneLioResult.TransferResult.UserCanceled) {
+                            result.Result = VelneLioResult.TransferResult.SuccessfullyUploaded;
+                        }
                         return result;
                     }
                 }

@@ -302,7 +302,10 @@ namespace VelneLio.ClientLib.Implementations
                 }
             }
 
-            result.Result = VelneLioResult.TransferResult.SuccessfullyUploaded;
+            if (result.Result != VelneLioResult.TransferResult.UserCanceled)
+            {
+                result.Result = VelneLioResult.TransferResult.SuccessfullyUploaded;
+            }
             return result;
         }
 
