@@ -235,7 +235,7 @@ namespace VelneLio.ClientLib {
             break;
           case State.InQuote:
             if (quotes.Contains(c)) {
-              state = State.None;
+              state = State.InSeparator;
             }
             break;
           default:

@@ -79,6 +79,8 @@ namespace VelneLio.Tests.ClientLib
             Assert.Equal(new[] { "\"Doe, John\" <j@d.de>", "a@b.de", "x" },
                 StringHelper.SplitEMailAddresses("\"Doe, John\" <j@d.de>; a@b.de\r\nA@B.de,,x", false));
             Assert.Equal(new[] { "a@b.de" }, StringHelper.SplitEMailAddresses("a@b.de, x", true));
+            Assert.Equal(new[] { "\"a@b.de\"", "c@d.de" }, StringHelper.SplitEMailAddresses("\"a@b.de\";c@d.de", false));
+            Assert.Equal(new[] { "\"a@b.de\"" }, StringHelper.SplitEMailAddresses("\"a@b.de\"", false));
             Assert.Empty(StringHelper.SplitEMailAddresses(null, false));
         }
     }
