@@ -348,9 +348,9 @@ namespace VelneLio.ClientLib.Implementations {
 
         /// <summary>
         /// Posts one chunk and returns the server's reply, logging whether the server asked for
-        /// another packet. Only WebException is retried, after a five-second pause; any other
-        /// exception leaves at once. The total retry counter stops further retries once it exceeds
-        /// MaxTotalRetriesCount.
+        /// another packet. Only WebException and HttpRequestException are retried, after a
+        /// five-second pause; any other exception leaves at once. The total retry counter stops
+        /// further retries once it exceeds MaxTotalRetriesCount.
         /// </summary>
         private UploadTransferBytesInformationResult safeTransferBytes(HttpClient ws, string token, byte[] bytesToTransfer,
             string userUniqueID, int currentPacketNumber, int totalNumberOfPackets, MediaTypeFormatter formatter) {
@@ -387,7 +387,7 @@ namespace VelneLio.ClientLib.Implementations {
 
                     return result;
                 }
-                catch (System.Net.WebException ex) {
+                catch (Exception ex) when (ex is System.Net.WebException || ex is HttpRequestException) {
                     DoLog(ex, $"Caught WebException during transfer chunk with {bytesToTransfer.Length} bytes, packet number {currentPacketNumber} of {totalNumberOfPackets}.");
 
                     ++currentRetryCountForChunk;

@@ -70,6 +70,25 @@ namespace VelneLio.Tests.ClientLib
         }
 
         [Fact]
+        public void TransferFile_Rest_SendsAChunkAgainAfterTheConnectionIsCut()
+        {
+            using (var server = new TestServer())
+            using (var relay = new CuttingRelay(new Uri(server.Server.BaseAddress).Port, cutConnection: 2))
+            {
+                var information = server.Information(true);
+                information.ServerRestBaseUri = relay.BaseAddress;
+                var client = new VelneLioRestClientFast();
+                var log = new List<string>();
+                client.WantLog += (s, e) => log.Add(e.Text);
+
+                var result = client.TransferFile(information);
+
+                Assert.Equal(server.Content, server.Download(result.DownloadUrl));
+                Assert.Contains(log, l => l.StartsWith("Caught WebException during transfer chunk with 1000 bytes, packet number 0 of 4."));
+            }
+        }
+
+        [Fact]
         public void TransferFile_Rest_WrongKeyThrowsWithTheServersText()
         {
             using (var server = new TestServer())
