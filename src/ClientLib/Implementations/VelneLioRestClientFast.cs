@@ -53,8 +53,8 @@ namespace VelneLio.ClientLib.Implementations {
         private static readonly TimeSpan RetryChunkErrorPauseTime = new TimeSpan(0, 0, 5);
 
         /// <summary>
-        /// Counts chunk failures across every transfer this instance runs. It is never reset, so
-        /// once it passes MaxTotalRetriesCount every later WebException is rethrown at once.
+        /// Counts chunk failures of a transfer; each transfer starts it at zero, so once it passes
+        /// MaxTotalRetriesCount every later failure of that transfer is rethrown at once.
         /// </summary>
         private int _totalRetryCount;
         #endregion
@@ -167,6 +167,7 @@ namespace VelneLio.ClientLib.Implementations {
             if (string.IsNullOrEmpty(information.ServerRestBaseUri)) {
                 throw new ArgumentOutOfRangeException("ServerRestBaseUri", information.ServerRestBaseUri, null);
             }
+            _totalRetryCount = 0;
             using (var httpClient = getClient(information)) {
                 var formatter = new BsonMediaTypeFormatter();
                 // When there is no entry assembly, this library's own assembly is used instead; it
@@ -391,7 +392,7 @@ namespace VelneLio.ClientLib.Implementations {
                     DoLog(ex, $"Caught WebException during transfer chunk with {bytesToTransfer.Length} bytes, packet number {currentPacketNumber} of {totalNumberOfPackets}.");
 
                     ++currentRetryCountForChunk;
-                    ++_totalRetryCount;
+                    Interlocked.Increment(ref _totalRetryCount);
 
                     // Checked after incrementing: failures 1 to 4 retry, and failure 5 gives 5 > 4
                     // and rethrows with the original stack.

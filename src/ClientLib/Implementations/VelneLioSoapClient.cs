@@ -42,9 +42,8 @@ namespace VelneLio.ClientLib.Implementations
         /// </summary>
         private const int MaxRetriesPerChunckCount = 4;
         /// <summary>
-        /// Counts failures across all chunks. Because _totalRetryCount is only ever incremented,
-        /// the count also spans every transfer made by this instance, and the 41st failure in total
-        /// is rethrown.
+        /// Counts failures across all chunks of a transfer. Each transfer starts _totalRetryCount
+        /// at zero, and the 41st failure in total is rethrown.
         /// </summary>
         private const int MaxTotalRetriesCount = 40;
         private int _totalRetryCount;
@@ -129,6 +128,7 @@ namespace VelneLio.ClientLib.Implementations
         /// </summary>
         private VelneLioResult doTransferFile(VelneLioInformation information, AsyncOperation asyncOperation)
         {
+            _totalRetryCount = 0;
             var service = new WindowsClientCommunicationService();
             // Without a URI or proxy, the service object keeps its own URL and proxy settings.
             if (information.ServerWebServiceUri != null)
@@ -373,7 +373,7 @@ namespace VelneLio.ClientLib.Implementations
                     // and ends the transfer.
                     DoLog(exception, string.Format("Caught WebException during transfer chunk with {0} bytes, packet number {1} of {2}.", bytesToTransfer.Length, currentPacketNumber, totalNumberOfPackets));
                     retryCount++;
-                    _totalRetryCount++;
+                    Interlocked.Increment(ref _totalRetryCount);
 
                     if (retryCount > MaxRetriesPerChunckCount)
                     {
