@@ -131,5 +131,9 @@ public sealed class CompressionTests : IDisposable
         File.WriteAllText(target, "older and longer");
         item.SaveToFile(target);
         Assert.Equal("new", File.ReadAllText(target));
+        var folder = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = Path.GetDirectoryName(target);
+        try { item.SaveToFile("plain.txt"); } finally { Environment.CurrentDirectory = folder; }
+        Assert.Equal("new", File.ReadAllText(Path.Combine(_root, "n1", "n2", "plain.txt")));
     }
 }

@@ -34,11 +34,11 @@ namespace VelneLio.CommonRuntime.IO.Compression
 
         public void SaveToFile( [NotNull] string filePath )
         {
-            // Missing parent folders are created before writing; a null directory, as for a root
-            // path, skips this step.
+            // Missing parent folders are created before writing; a null or empty directory, as for
+            // a root path or a plain file name, skips this step.
             string? directory = Path.GetDirectoryName( filePath );
 
-            if ( ( directory != null ) && !Directory.Exists( directory ) )
+            if ( !string.IsNullOrEmpty( directory ) && !Directory.Exists( directory ) )
             {
                 Directory.CreateDirectory( directory );
             }
