@@ -370,7 +370,11 @@ namespace VelneLio.CommonRuntime.IO.Compression
                                 // The whole file is buffered in memory, sized from its length at
                                 // open time.
                                 byte[] bytes = new byte[fs.Length];
-                                fs.Read(bytes, 0, bytes.Length);
+                                int read = 0, count;
+                                while (read < bytes.Length && (count = fs.Read(bytes, read, bytes.Length - read)) > 0)
+                                {
+                                    read += count;
+                                }
 
                                 // The content becomes a Bytes entry named by pathSaveValue.
                                 // Changes made to the file after this point are not seen in the

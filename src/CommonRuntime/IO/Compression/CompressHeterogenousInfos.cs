@@ -113,7 +113,11 @@ namespace VelneLio.CommonRuntime.IO.Compression
                      {
                         // The whole file is buffered and kept in memory as a Bytes item.
                         byte[] buffer = new byte[fs.Length];
-                        fs.Read(buffer, 0, buffer.Length);
+                        int read = 0, count;
+                        while (read < buffer.Length && (count = fs.Read(buffer, read, buffer.Length - read)) > 0)
+                        {
+                            read += count;
+                        }
 
                         AddBytes(buffer, entryName);
                      }
