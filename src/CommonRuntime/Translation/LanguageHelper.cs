@@ -386,6 +386,7 @@ namespace VelneLio.CommonRuntime.Translation
    {
       private CultureInfo _initialCulture;
       private CultureInfo _initialUICulture;
+      private readonly Thread _thread = Thread.CurrentThread;
 
       internal LanguageSwitchGuard()
       {
@@ -416,6 +417,11 @@ namespace VelneLio.CommonRuntime.Translation
 
       private void doDispose()
       {
+         // Only the creating thread is restored, never the finalizer's thread.
+         if (Thread.CurrentThread != _thread)
+         {
+            return;
+         }
          // Each field is cleared before it is restored, so repeated calls restore at most once.
          if (_initialCulture != null)
          {
