@@ -389,7 +389,7 @@ namespace VelneLio.ClientLib.Implementations {
                     return result;
                 }
                 catch (Exception ex) when (ex is System.Net.WebException || ex is HttpRequestException) {
-                    DoLog(ex, $"Caught WebException during transfer chunk with {bytesToTransfer.Length} bytes, packet number {currentPacketNumber} of {totalNumberOfPackets}.");
+                    DoLog(ex, $"Caught {ex.GetType().Name} during transfer chunk with {bytesToTransfer.Length} bytes, packet number {currentPacketNumber} of {totalNumberOfPackets}.");
 
                     ++currentRetryCountForChunk;
                     Interlocked.Increment(ref _totalRetryCount);

@@ -84,7 +84,7 @@ namespace VelneLio.Tests.ClientLib
                 var result = client.TransferFile(information);
 
                 Assert.Equal(server.Content, server.Download(result.DownloadUrl));
-                Assert.Contains(log, l => l.StartsWith("Caught WebException during transfer chunk with 1000 bytes, packet number 0 of 4."));
+                Assert.Contains(log, l => l.StartsWith("Caught HttpRequestException during transfer chunk with 1000 bytes, packet number 0 of 4."));
             }
         }
 
