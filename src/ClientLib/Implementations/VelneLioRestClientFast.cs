@@ -190,7 +190,7 @@ namespace VelneLio.ClientLib.Implementations {
                 // So to start off we should submit our stuff 
                 var uploadTransferConfiguration = new UploadTransferConfiguration {
                     UserUniqueID = information.UserUniqueID,
-                    TotalFileSizeBytes = Convert.ToInt64(FileLengthHelper.GetFileSize(information.ClientFilePath)),
+                    TotalFileSizeBytes = FileLengthHelper.GetFileSize(information.ClientFilePath),
                     ClientVersionDate = File.GetLastWriteTime(executableLocation),
                     ClientVersionNumber = executable.GetName().Version.ToString(),
                     AdditionalRemarks = information.AdditionalRemarks,
@@ -203,7 +203,7 @@ namespace VelneLio.ClientLib.Implementations {
                     Password = information.Password,
                     DoesExpire = information.DoesExpire,
                     ExpirationDate = information.ExpirationDate,
-                    TotalNumberOfPackets = Convert.ToInt32(Convert.ToInt64(FileLengthHelper.GetFileSize(information.ClientFilePath)) / information.ChunkSizeBytes),
+                    TotalNumberOfPackets = Convert.ToInt32(FileLengthHelper.GetFileSize(information.ClientFilePath) / information.ChunkSizeBytes),
                     DoesExpireAfterDownloads = information.DoesExpireAfterDownloads,
                     DoesExpireAfterNumberOfDownloads = information.DoesExpireAfterNumberOfDownloads,
                     ReceiverLanguageCode = information.ReceiverLanguageCode,

@@ -172,7 +172,7 @@ namespace VelneLio.ClientLib.Implementations
             var info = new WindowsClientTransferConfiguration4
             {
                 UserUniqueID = information.UserUniqueID,
-                TotalFileSizeBytes = Convert.ToInt64(FileLengthHelper.GetFileSize(information.ClientFilePath)),
+                TotalFileSizeBytes = FileLengthHelper.GetFileSize(information.ClientFilePath),
                 ClientVersionDate = File.GetLastWriteTime(assemblyLocation),
                 ClientVersionNumber = executingAssembly.GetName().Version.ToString(),
                 AdditionalRemarks = information.AdditionalRemarks,
@@ -185,7 +185,7 @@ namespace VelneLio.ClientLib.Implementations
                 Password = information.Password,
                 DoesExpire = information.DoesExpire,
                 ExpirationDate = information.ExpirationDate,
-                TotalNumberOfPackets = Convert.ToInt32(Convert.ToInt64(FileLengthHelper.GetFileSize(information.ClientFilePath)) / information.ChunkSizeBytes),
+                TotalNumberOfPackets = Convert.ToInt32(FileLengthHelper.GetFileSize(information.ClientFilePath) / information.ChunkSizeBytes),
                 DoesExpireAfterDownloads = information.DoesExpireAfterDownloads,
                 DoesExpireAfterNumberOfDownloads = information.DoesExpireAfterNumberOfDownloads,
                 ReceiverLanguageCode = information.ReceiverLanguageCode,
