@@ -62,9 +62,7 @@ namespace VelneLio.ClientLib.Implementations {
         public override VelneLioResult TransferFile(VelneLioInformation information) {
             // A null AsyncOperation makes doTransferFile raise progress events directly on this
             // thread and skip the cancellation checks.
-            var result = doTransferFile(information, null);
-
-            return result;
+            return doTransferFile(information, null);
         }
 
         public VelneLioRestClientFast() {
@@ -367,8 +365,7 @@ namespace VelneLio.ClientLib.Implementations {
                         PacketNumber = currentPacketNumber
                     };
                     DoLog($"About to transfer chunk with {bytesToTransfer.Length} bytes, packet number {currentPacketNumber} of {totalNumberOfPackets}.");
-                    var api2 = "api/" + ApiVersion + "/upload/TransferBytes";
-                    var apiTransferBytesUrl = api2.ToLowerInvariant();
+                    var apiTransferBytesUrl = ("api/" + ApiVersion + "/upload/TransferBytes").ToLowerInvariant();
                     var response = default(HttpResponseMessage);
                     var responseBody = default(string);
                     using (var wait = AsyncHelper.Wait) {
