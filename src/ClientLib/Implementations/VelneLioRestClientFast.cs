@@ -351,7 +351,7 @@ namespace VelneLio.ClientLib.Implementations {
         /// five-second pause; any other exception leaves at once. The total retry counter stops
         /// further retries once it exceeds MaxTotalRetriesCount.
         /// </summary>
-        private UploadTransferBytesInformationResult safeTransferBytes(HttpClient ws, string token, byte[] bytesToTransfer,
+        private UploadTransferBytesInformationResult safeTransferBytes(HttpClient httpClient, string token, byte[] bytesToTransfer,
             string userUniqueID, int currentPacketNumber, int totalNumberOfPackets, MediaTypeFormatter formatter) {
             var currentRetryCountForChunk = 0;
             while (true) {
@@ -369,7 +369,7 @@ namespace VelneLio.ClientLib.Implementations {
                     var response = default(HttpResponseMessage);
                     var responseBody = default(string);
                     using (var wait = AsyncHelper.Wait) {
-                        wait.Run(ws.PostAsync(apiTransferBytesUrl, transferBytesInformation, formatter), x => { response = x; });
+                        wait.Run(httpClient.PostAsync(apiTransferBytesUrl, transferBytesInformation, formatter), x => { response = x; });
                     }
                     checkHandleResponse(response);
                     using (var wait = AsyncHelper.Wait) {
