@@ -235,77 +235,73 @@ namespace VelneLio.ClientLib.Implementations {
                 using (var wait = AsyncHelper.Wait) {
                     wait.Run(response?.Content.ReadAsStringAsync(), x => { responseBody = x; });
                 }
-                {
-                    // The reply's UniqueID identifies this upload on every TransferBytes call and
-                    // in the returned result.
-                    var uploadTransferConfigurationResult = JsonConvert.DeserializeObject<UploadTransferConfigurationResult>(responseBody);
-                    {
-                        var result = new VelneLioResult();
-                        // Ok, so lets assume the guid we get is all golden, let's go on and get our file data transfered
-                        using (var fs = new FileStream(ZlpIOHelper.CreateFileHandle(information.ClientFilePath, CreationDisposition.OpenExisting, ZetaLongPaths.Native.FileAccess.GenericRead, ZetaLongPaths.Native.FileShare.Read, false), System.IO.FileAccess.Read)) {
-                            // One buffer sized to ChunkSizeBytes is reused for every chunk.
-                            var buffer = new byte[information.ChunkSizeBytes];
-                            var iteration = 0;
-                            var transferBytesInformationResult = default(UploadTransferBytesInformationResult);
-                            int byteCount;
-                            // The loop ends when Read returns 0 at end of file, or on
-                            // cancellation.
-                            while ((byteCount = fs.Read(buffer, 0, buffer.Length)) > 0) {
-                                if (asyncOperation != null && taskCanceled(asyncOperation.UserSuppliedState)) {
-                                    result.Result = VelneLioResult.TransferResult.UserCanceled;
-                                    break;
-                                }
-                                if (asyncOperation == null) {
-                                    // The percentage is computed before sending: with 3 packets
-                                    // the first chunk reports (0 + 1) / 3 * 100 = 33, and the last
-                                    // reports 100.
-                                    var eventArgs = new TransferFileProgressChangedEventArgs((int)(((double)(iteration + 1) / uploadTransferConfiguration.TotalNumberOfPackets) * 100), null);
-                                    OnTransferFileProgressChanged(eventArgs);
-                                }
-                                else {
-                                    var eventArgs = new TransferFileProgressChangedEventArgs((int)(((double)(iteration + 1) / uploadTransferConfiguration.TotalNumberOfPackets) * 100), asyncOperation.UserSuppliedState);
-                                    // Posted to the captured context rather than raised here, so
-                                    // handlers run there instead of on this pool thread.
-                                    asyncOperation.Post(_onProgressChangedDelegate, eventArgs);
-                                }
-                                // We should be good to go and get our data transfered
-                                var buf = !(byteCount < buffer.Length) ? buffer : new List<byte>(buffer).GetRange(0, byteCount).ToArray();
-                                transferBytesInformationResult = safeTransferBytes(httpClient, uploadTransferConfigurationResult.UniqueID, buf, uploadTransferConfiguration.UserUniqueID, iteration, uploadTransferConfiguration.TotalNumberOfPackets, formatter);
-                                // A non-negative WantPacketNumber realigns the loop. With
-                                // WantPacketNumber 1 the counter becomes 0, the file seeks to 1 *
-                                // ChunkSizeBytes, and the increment below makes the next read
-                                // packet 1.
-                                if (transferBytesInformationResult.WantPacketNumber >= 0) {
-                                    // Seems we need to realign, with which packet we need to continue first...
-                                    iteration = transferBytesInformationResult.WantPacketNumber - 1;
-                                    // Need to go on with the position in the file we actually want...
-                                    fs.Seek((long)transferBytesInformationResult.WantPacketNumber * information.ChunkSizeBytes, SeekOrigin.Begin);
-                                }
-                                if (asyncOperation != null) {
-                                    // Yields the rest of the time slice on the background thread
-                                    // between chunks.
-                                    Thread.Sleep(0);
-                                }
-                                ++iteration;
-                            }
-                            // Only the last chunk's reply is kept, and it supplies the link. An
-                            // empty file never enters the loop, which leaves that reply null, so
-                            // no link is set.
-                            if (string.IsNullOrEmpty(transferBytesInformationResult?.DownloadUrl)) {
-                                result.DownloadUrl = null;
-                            }
-                            else {
-                                result.DownloadUrl = transferBytesInformationResult.DownloadUrl;
-                                result.UploadUniqueID = uploadTransferConfigurationResult.UniqueID;
-                                result.DownloadUrlValidUntil = transferBytesInformationResult.DownloadUrlExpirationDate;
-                            }
+                // The reply's UniqueID identifies this upload on every TransferBytes call and
+                // in the returned result.
+                var uploadTransferConfigurationResult = JsonConvert.DeserializeObject<UploadTransferConfigurationResult>(responseBody);
+                var result = new VelneLioResult();
+                // Ok, so lets assume the guid we get is all golden, let's go on and get our file data transfered
+                using (var fs = new FileStream(ZlpIOHelper.CreateFileHandle(information.ClientFilePath, CreationDisposition.OpenExisting, ZetaLongPaths.Native.FileAccess.GenericRead, ZetaLongPaths.Native.FileShare.Read, false), System.IO.FileAccess.Read)) {
+                    // One buffer sized to ChunkSizeBytes is reused for every chunk.
+                    var buffer = new byte[information.ChunkSizeBytes];
+                    var iteration = 0;
+                    var transferBytesInformationResult = default(UploadTransferBytesInformationResult);
+                    int byteCount;
+                    // The loop ends when Read returns 0 at end of file, or on
+                    // cancellation.
+                    while ((byteCount = fs.Read(buffer, 0, buffer.Length)) > 0) {
+                        if (asyncOperation != null && taskCanceled(asyncOperation.UserSuppliedState)) {
+                            result.Result = VelneLioResult.TransferResult.UserCanceled;
+                            break;
                         }
-                        if (result.Result != VelneLioResult.TransferResult.UserCanceled) {
-                            result.Result = VelneLioResult.TransferResult.SuccessfullyUploaded;
+                        if (asyncOperation == null) {
+                            // The percentage is computed before sending: with 3 packets
+                            // the first chunk reports (0 + 1) / 3 * 100 = 33, and the last
+                            // reports 100.
+                            var eventArgs = new TransferFileProgressChangedEventArgs((int)(((double)(iteration + 1) / uploadTransferConfiguration.TotalNumberOfPackets) * 100), null);
+                            OnTransferFileProgressChanged(eventArgs);
                         }
-                        return result;
+                        else {
+                            var eventArgs = new TransferFileProgressChangedEventArgs((int)(((double)(iteration + 1) / uploadTransferConfiguration.TotalNumberOfPackets) * 100), asyncOperation.UserSuppliedState);
+                            // Posted to the captured context rather than raised here, so
+                            // handlers run there instead of on this pool thread.
+                            asyncOperation.Post(_onProgressChangedDelegate, eventArgs);
+                        }
+                        // We should be good to go and get our data transfered
+                        var buf = !(byteCount < buffer.Length) ? buffer : new List<byte>(buffer).GetRange(0, byteCount).ToArray();
+                        transferBytesInformationResult = safeTransferBytes(httpClient, uploadTransferConfigurationResult.UniqueID, buf, uploadTransferConfiguration.UserUniqueID, iteration, uploadTransferConfiguration.TotalNumberOfPackets, formatter);
+                        // A non-negative WantPacketNumber realigns the loop. With
+                        // WantPacketNumber 1 the counter becomes 0, the file seeks to 1 *
+                        // ChunkSizeBytes, and the increment below makes the next read
+                        // packet 1.
+                        if (transferBytesInformationResult.WantPacketNumber >= 0) {
+                            // Seems we need to realign, with which packet we need to continue first...
+                            iteration = transferBytesInformationResult.WantPacketNumber - 1;
+                            // Need to go on with the position in the file we actually want...
+                            fs.Seek((long)transferBytesInformationResult.WantPacketNumber * information.ChunkSizeBytes, SeekOrigin.Begin);
+                        }
+                        if (asyncOperation != null) {
+                            // Yields the rest of the time slice on the background thread
+                            // between chunks.
+                            Thread.Sleep(0);
+                        }
+                        ++iteration;
+                    }
+                    // Only the last chunk's reply is kept, and it supplies the link. An
+                    // empty file never enters the loop, which leaves that reply null, so
+                    // no link is set.
+                    if (string.IsNullOrEmpty(transferBytesInformationResult?.DownloadUrl)) {
+                        result.DownloadUrl = null;
+                    }
+                    else {
+                        result.DownloadUrl = transferBytesInformationResult.DownloadUrl;
+                        result.UploadUniqueID = uploadTransferConfigurationResult.UniqueID;
+                        result.DownloadUrlValidUntil = transferBytesInformationResult.DownloadUrlExpirationDate;
                     }
                 }
+                if (result.Result != VelneLioResult.TransferResult.UserCanceled) {
+                    result.Result = VelneLioResult.TransferResult.SuccessfullyUploaded;
+                }
+                return result;
             }
         }
 
