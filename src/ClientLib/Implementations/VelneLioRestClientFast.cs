@@ -110,7 +110,7 @@ namespace VelneLio.ClientLib.Implementations {
             object thisLock = _userStateToLifetime.SyncRoot;
             AsyncOperation asyncOp;
             lock (thisLock) {
-                asyncOp = _userStateToLifetime?[userState] as AsyncOperation;
+                asyncOp = _userStateToLifetime[userState] as AsyncOperation;
             }
             if (asyncOp != null) {
                 lock (thisLock) {
@@ -267,7 +267,7 @@ namespace VelneLio.ClientLib.Implementations {
                             asyncOperation.Post(_onProgressChangedDelegate, eventArgs);
                         }
                         // We should be good to go and get our data transfered
-                        var buf = !(byteCount < buffer.Length) ? buffer : new List<byte>(buffer).GetRange(0, byteCount).ToArray();
+                        var buf = byteCount >= buffer.Length ? buffer : new List<byte>(buffer).GetRange(0, byteCount).ToArray();
                         transferBytesInformationResult = safeTransferBytes(httpClient, uploadTransferConfigurationResult.UniqueID, buf, uploadTransferConfiguration.UserUniqueID, iteration, uploadTransferConfiguration.TotalNumberOfPackets, formatter);
                         // A non-negative WantPacketNumber realigns the loop. With
                         // WantPacketNumber 1 the counter becomes 0, the file seeks to 1 *
