@@ -27,7 +27,7 @@ namespace VelneLio.ClientLib.Implementations {
             if (text == null) {
                 text = string.Empty;
             }
-            text += System.Environment.NewLine + System.Environment.NewLine + x?.ToString();
+            text += Environment.NewLine + Environment.NewLine + x?.ToString();
             DoLog(text);
         }
 
@@ -45,7 +45,5 @@ namespace VelneLio.ClientLib.Implementations {
         protected void OnTransferFileProgressChanged(TransferFileProgressChangedEventArgs e) {
             TransferFileProgressChanged?.Invoke(this, e);
         }
-
-        protected VelneLioClientBase() { }
     }
 }
